@@ -477,13 +477,8 @@ namespace SqlServerStandIn
           data = Encoding.Unicode.GetBytes(Text(value));
           break;
       }
-      if (isLong)
-      {
-        if (data.Length > type.MaxLength) Array.Resize(ref data, type.MaxLength);
-        output.Write((ushort)data.Length);
-      }
-      else
-        output.Write((byte)data.Length);
+      if (isLong) output.Write((ushort)data.Length);
+      else output.Write((byte)data.Length);
       output.Write(data);
     }
 
