@@ -12,11 +12,12 @@ namespace Evrano.Common.Data
     protected SqlParameterCollection Pars;
 
     /// <summary>
-    /// The base constructor has already run and Command is still null here, so cmd.Parameters fails
-    /// unless Command was set before this point.
+    /// Makes the stored-procedure command on the connection that the base constructor opened; its
+    /// name is the public field SqlString of the subclass, as Create&lt;T&gt;() reads it.
     /// </summary>
     protected StoredProcHelper()
     {
+      NewCommand((string)GetType().GetField("SqlString").GetValue(this));
       cmd = Command;
       Pars = cmd.Parameters;
     }

@@ -8,7 +8,7 @@ namespace Evrano.Common.Tests
     [Fact]
     public void ConnectionStringComesFromTheConfigFile()
     {
-      Assert.Equal("Data Source=127.0.0.1,14330;Initial Catalog=evrano;User ID=evrano;Password=evrano",
+      Assert.Equal("Data Source=127.0.0.1,14331;Initial Catalog=evrano;User ID=evrano;Password=evrano",
         AppConfigBase.Instance.ConnectionString);
     }
   }
