@@ -19,13 +19,12 @@ namespace Evrano.Common.Extensions
         /// <returns>Jsonized objects array (string).</returns>
         public static string ToJsonObjectsArray(this Dictionary<string, string> source)
         {
-            // Keys and values are escaped but written without quoting here, so any quoting depends
-            // on JsonEscape.
+            // Keys and values are escaped by JsonEscape and written as JSON strings.
             StringBuilder result = new StringBuilder("[");
 
             foreach (string key in source.Keys)
             {
-                result.AppendFormat("{{{0}:{1}}},", key.JsonEscape(), source[key].JsonEscape());
+                result.AppendFormat("{{\"{0}\":\"{1}\"}},", key.JsonEscape(), source[key].JsonEscape());
             }
 
             // Drops the trailing comma; an empty dictionary leaves just "[" and yields "[]".

@@ -2,6 +2,7 @@ using System.Linq;
 using Evrano.Common.Logging;
 using log4net;
 using log4net.Appender;
+using log4net.Core;
 
 namespace Evrano.Common.Tests
 {
@@ -10,11 +11,15 @@ namespace Evrano.Common.Tests
   /// </summary>
   public static class Logged
   {
-    public static string[] Lines()
+    public static LoggingEvent[] Events()
     {
       Log.For("tests");
-      var appender = LogManager.GetRepository().GetAppenders().OfType<MemoryAppender>().Single();
-      return appender.GetEvents().Select(e => e.LoggerName + " " + e.Level + " " + e.RenderedMessage).ToArray();
+      return LogManager.GetRepository().GetAppenders().OfType<MemoryAppender>().Single().GetEvents();
+    }
+
+    public static string[] Lines()
+    {
+      return Events().Select(e => e.LoggerName + " " + e.Level + " " + e.RenderedMessage).ToArray();
     }
 
     public static bool Contains(string text)
