@@ -51,7 +51,7 @@ namespace Evrano.Common.Tests
     public void TimeMeasureAndMethodLogging()
     {
       using (new TimeMeasure(Log.For("l17"), "slept "))
-        Thread.Sleep(20);
+        Thread.Sleep(30);
       Assert.Contains(Logged.Lines(), line => line.StartsWith("l17 INFO slept ") && int.Parse(line.Split(' ')[3]) >= 20);
 
       MethodBase method = typeof(LoggingTest).GetMethod("Sample", BindingFlags.NonPublic | BindingFlags.Static);
