@@ -221,8 +221,9 @@ namespace SqlServerStandIn
       {
         if (sql[position] == '\'') quoted = !quoted;
       }
+      string statement = sql.Substring(start, position - start).Trim();
       position++;
-      return sql.Substring(start, Math.Min(position, sql.Length) - start).TrimEnd(';').Trim();
+      return statement;
     }
 
     private SqliteCommand Command(string sql, Dictionary<string, object> variables)
