@@ -22,6 +22,7 @@ namespace SqlServerStandIn
     private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
     private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+    private static readonly DateTime DateBase = new DateTime(1900, 1, 1);
     private static readonly Regex CreateProc = new Regex(@"^CREATE\s+PROC(?:EDURE)?\s+([\w.\[\]]+).*?\bAS\b(.*)$", Options);
     private static readonly Regex Set = new Regex(@"^SET\s+(@\w+)\s*=(.*)$", Options);
     private static readonly Regex Print = new Regex(@"^PRINT\b(.*)$", Options);
@@ -353,7 +354,12 @@ namespace SqlServerStandIn
 
     private static bool IsLong(byte type)
     {
-      return type == 0xE7 || type == 0xEF || type == 0xA7 || type == 0xAF || type == 0xA5 || type == 0xAD;
+      return HasCollation(type) || type == 0xA5 || type == 0xAD;
+    }
+
+    private static bool HasCollation(byte type)
+    {
+      return type == 0xE7 || type == 0xEF || type == 0xA7 || type == 0xAF;
     }
 
     private static TypeInfo ReadTypeInfo(BinaryReader input)
@@ -368,7 +374,7 @@ namespace SqlServerStandIn
       else if (IsLong(type.Type))
       {
         type.MaxLength = input.ReadUInt16();
-        if (type.Type != 0xA5 && type.Type != 0xAD) input.ReadBytes(Collation.Length);
+        if (HasCollation(type.Type)) input.ReadBytes(Collation.Length);
       }
       else
         type.MaxLength = input.ReadByte();
@@ -387,7 +393,7 @@ namespace SqlServerStandIn
       else if (IsLong(type.Type))
       {
         output.Write((ushort)type.MaxLength);
-        if (type.Type != 0xA5 && type.Type != 0xAD) output.Write(Collation);
+        if (HasCollation(type.Type)) output.Write(Collation);
       }
       else
         output.Write((byte)type.MaxLength);
@@ -410,7 +416,7 @@ namespace SqlServerStandIn
         case 0x6D:
           return length == 4 ? BitConverter.ToSingle(data) : BitConverter.ToDouble(data);
         case 0x6F:
-          return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(data, 4) / 0.3))
+          return DateBase.AddDays(BitConverter.ToInt32(data, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(data, 4) / 0.3))
             .ToString("yyyy-MM-dd HH:mm:ss.fff", Invariant);
         case 0x6A:
         case 0x6C:
@@ -453,7 +459,7 @@ namespace SqlServerStandIn
           break;
         case 0x6F:
           DateTime date = value is DateTime ? (DateTime)value : DateTime.Parse(Text(value), Invariant);
-          data = BitConverter.GetBytes((date.Date - new DateTime(1900, 1, 1)).Days)
+          data = BitConverter.GetBytes((date.Date - DateBase).Days)
             .Concat(BitConverter.GetBytes((uint)Math.Round(date.TimeOfDay.TotalMilliseconds * 0.3))).ToArray();
           break;
         case 0x6A:
