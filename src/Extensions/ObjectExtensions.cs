@@ -59,21 +59,21 @@ namespace Evrano.Common.Extensions
         if (srcObject is IComparable)
           return ((IComparable)srcObject).CompareTo(dstObject) == 0;
 
-        // Compares items pairwise in order; extra items in dstObject are not noticed, and when
-        // dstObject runs out first, Current is read past the end.
+        // Compares items pairwise in order; sequences of different lengths are not equal.
         if (srcObject is IEnumerable)
         {
           var dstObjEnumerator = ((IEnumerable)dstObject).GetEnumerator();
 
           foreach (var item in (IEnumerable)srcObject)
           {
-            dstObjEnumerator.MoveNext();
+            if (!dstObjEnumerator.MoveNext())
+              return false;
 
             if (!item.IsEqualTo(dstObjEnumerator.Current))
               return false;
           }
 
-          return true;
+          return !dstObjEnumerator.MoveNext();
 
         }
 
@@ -136,9 +136,12 @@ namespace Evrano.Common.Extensions
 
           foreach (var item in (IEnumerable)srcObject)
           {
-            dstObjEnumerator.MoveNext();
+            if (!dstObjEnumerator.MoveNext())
+              throw new ArgumentException(srcObjType.Name);
             CheckEqual(item, dstObjEnumerator.Current);
           }
+          if (dstObjEnumerator.MoveNext())
+            throw new ArgumentException(srcObjType.Name);
           return;
 
         }

@@ -135,13 +135,18 @@ namespace Evrano.Common.Tests
       Assert.False(new Box { Size = 1, Items = new List<int> { 1, 2 } }.IsEqualTo(new Box { Size = 1, Items = new List<int> { 1, 3 } }));
       Assert.True(((Box)null).IsEqualTo(null));
       Assert.False(new Box().IsEqualTo(null));
+      Assert.False(new List<int> { 1, 2 }.IsEqualTo(new List<int> { 1, 2, 3 }));
+      Assert.False(new List<int> { 1, 2, 3 }.IsEqualTo(new List<int> { 1, 2 }));
 
 #pragma warning disable 618
       new Tag { Size = 1, Name = "a" }.CheckEqual(new Tag { Size = 1, Name = "b" });
       ArgumentException mismatch = Assert.Throws<ArgumentException>(() => new Tag { Size = 1 }.CheckEqual(new Tag { Size = 2 }));
+      ArgumentException shorter = Assert.Throws<ArgumentException>(() => new Box { Items = new List<int> { 1, 2, 3 } }.CheckEqual(new Box { Items = new List<int> { 1, 2 } }));
 #pragma warning restore 618
       Assert.Equal("Size", mismatch.Message);
       Assert.Equal("Int32", mismatch.InnerException.Message);
+      Assert.Equal("Items", shorter.Message);
+      Assert.Equal("List`1", shorter.InnerException.Message);
 
       Assert.Equal(3, "abc".IfNotNull(s => s.Length));
       Assert.Equal(0, ((string)null).IfNotNull(s => s.Length));
