@@ -34,9 +34,10 @@ namespace Evrano.Common.Data
         }
         catch (SqlException)
         {
-          // Only SQL errors cause a rollback, and they are swallowed; other exceptions leave the
-          // transaction to be ended when the connection is disposed.
+          // Only SQL errors cause a rollback, then they reach the caller; other exceptions leave
+          // the transaction to be ended when the connection is disposed.
           transaction.Rollback();
+          throw;
         }
       }
     }

@@ -155,13 +155,13 @@ namespace Evrano.Common.Tests
         cmd.ExecuteNonQuery();
         count = n.Value<int>();
       });
-      new SqlConnection(AppConfigBase.Instance.ConnectionString).WithDbTransaction(cmd =>
+      Assert.Throws<SqlException>(() => new SqlConnection(AppConfigBase.Instance.ConnectionString).WithDbTransaction(cmd =>
       {
         cmd.CommandText = "INSERT INTO d9 VALUES ('lost')";
         cmd.ExecuteNonQuery();
         cmd.CommandText = "RAISERROR('stop', 16, 1)";
         cmd.ExecuteNonQuery();
-      });
+      }));
 
       Assert.Equal(1, count);
       Assert.Equal("kept", SqlServerFixture.Scalar("SELECT group_concat(name) FROM d9"));

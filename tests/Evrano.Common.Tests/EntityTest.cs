@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Xml;
 using System.Xml.Schema;
 using Evrano.Common.Data;
 using Evrano.Common.Data.Validation;
@@ -128,6 +129,8 @@ namespace Evrano.Common.Tests
         Assert.Throws<XmlSchemaValidationException>(() => validator.Validate("<Person />"));
       }
       Assert.Throws<ArgumentException>(() => XmlValidator.Create("person-none", typeof(EntityTest), "None.xsd"));
+      Assert.Throws<XmlException>(() => XmlValidator.Create("person-retry", new MemoryStream(Encoding.UTF8.GetBytes("<xs:schema"))));
+      Assert.Throws<XmlSchemaValidationException>(() => XmlValidator.Create("person-retry", file).Validate("<Person />"));
       File.Delete(file);
     }
 

@@ -62,17 +62,16 @@ namespace Evrano.Common.Data.Validation
 	            }
 
 	            validator = new XmlValidator();
-	            // The validator is cached before its schema is read, outside the lock, so a
-	            // concurrent caller can receive it before its schema is added, and it stays cached
-	            // even if reading the schema throws.
+
+	            XsdValidationMessagePool pool = new XsdValidationMessagePool();
+	            XmlSchema schema = XmlSchema.Read(schemaStream, pool.ValidateMessage);
+	            validator.schemas.Add(schema);
+
+	            pool.ThrowIfError();
+	            // Cached only once its schema is read without errors, so no caller gets a validator
+	            // without its schema.
 	            validatorsCache[schemaKey] = validator;
 	        }
-
-	        XsdValidationMessagePool pool = new XsdValidationMessagePool();
-	        XmlSchema schema = XmlSchema.Read(schemaStream, pool.ValidateMessage);
-	        validator.schemas.Add(schema);
-
-	        pool.ThrowIfError();
             return validator;
 	    }
 
