@@ -34,14 +34,22 @@ namespace Evrano.Common.Extensions
     public static List<T> Distinct<T>(this List<T> source)
     {
       // The dictionary keeps one key per distinct value, so later duplicates only overwrite the
-      // flag.
+      // flag; a dictionary takes no null key, so null is only flagged.
       var marker = new Dictionary<T, bool>(source.Count/2);
+      var hasNull = false;
 
       for (var i = 0; i < source.Count; i++)
-        marker[source[i]] = true;
+        if (source[i] == null)
+          hasNull = true;
+        else
+          marker[source[i]] = true;
 
-      // Keys come back in dictionary enumeration order, not in the list's first-occurrence order.
-      return new List<T>(marker.Keys);
+      // Keys come back in dictionary enumeration order, not in the list's first-occurrence order;
+      // a null comes last.
+      var result = new List<T>(marker.Keys);
+      if (hasNull)
+        result.Add(default(T));
+      return result;
     }
 
 
@@ -68,7 +76,7 @@ namespace Evrano.Common.Extensions
 
       var result = new StringBuilder();
 
-      source.ForEach(item => result.Append(item.ToString()).Append(separator));
+      source.ForEach(item => result.Append(item).Append(separator));
 
       result.Remove(result.Length - separator.Length, separator.Length);
 

@@ -98,8 +98,10 @@ namespace Evrano.Common.Tests
       Assert.Equal(2, counts["a"]);
       Assert.Equal(2, counts.Count);
       Assert.Equal(new[] { 1, 3 }, new List<int> { 3, 1, 3 }.Distinct().OrderBy(i => i));
+      Assert.Equal(new[] { null, "a" }, new List<string> { "a", null, "a", null }.Distinct().OrderBy(s => s));
       Assert.Equal(2, new List<int> { 1, 2, 3 }.Count(i => i > 1));
       Assert.Equal("1, 2", new List<int> { 1, 2 }.Join(", "));
+      Assert.Equal("a, , b", new List<string> { "a", null, "b" }.Join(", "));
       Assert.Equal("", new List<int>().Join(", "));
       Assert.Equal(new[] { 2, 2, 1 }, new List<int> { 1, 2, 3, 4, 5 }.Chunk(2).Select(chunk => chunk.Count));
       Assert.Equal(new[] { 5 }, new List<int> { 1, 2, 3, 4, 5 }.Chunk(2)[2]);
