@@ -17,7 +17,7 @@ namespace Evrano.Common.Extensions
                                                                           Func<XPathNavigator, TValue> itemExtractor, Func<XPathNavigator, TKey> keyExtractor)
     {
       // Throws when two nodes produce the same key.
-      return doc.CreateNavigator().Select(nodeXPath).Cast<XPathNavigator>().Select(node => node).ToDictionary(keyExtractor, itemExtractor);
+      return doc.CreateNavigator().Select(nodeXPath).Cast<XPathNavigator>().ToDictionary(keyExtractor, itemExtractor);
     }
   }
 }

@@ -43,8 +43,7 @@ namespace Evrano.Common.Extensions
       // argument on each call.
       if (Log.IsDebugEnabled)
       {
-        string str = "Parameters: " + GetParamValuesString(method, "\n\t{0}: {1}", false, arguments);
-        log.Debug(str);
+        log.Debug("Parameters: " + GetParamValuesString(method, "\n\t{0}: {1}", false, arguments));
       }
     }
 
@@ -62,7 +61,7 @@ namespace Evrano.Common.Extensions
         var param = parameterInfos[i];
         result.Append(string.Format(formatString,
           param.Name,
-          arguments[i] == null ? null : (escapeXml == true ? SecurityElement.Escape(arguments[i].ToString()) : arguments[i].ToString())
+          arguments[i] == null ? null : (escapeXml ? SecurityElement.Escape(arguments[i].ToString()) : arguments[i].ToString())
         ));
       }
 
