@@ -88,8 +88,7 @@ namespace Evrano.Common.Data
             if( reader != null && !reader.IsClosed )
                 reader.Close();
             reader = Command.ExecuteReader();
-            var dataReaderEnumerator = new DataReaderEnumerator() { Row = this, Reader = reader };
-            return dataReaderEnumerator;
+            return new DataReaderEnumerator() { Row = this, Reader = reader };
         }
 
         public override void Dispose()

@@ -124,8 +124,7 @@ namespace Evrano.Common.Data
 							events.OnUnknownAttribute += OnUnknownAttribute;
 							events.OnUnreferencedObject += OnUnreferencedObject;
 
-							T obj = (T)serializer.Deserialize(xmlReader, events);
-							return obj;
+							return (T)serializer.Deserialize(xmlReader, events);
 						}
 					}
 				}
@@ -214,7 +213,7 @@ namespace Evrano.Common.Data
 			using (FileStream sr = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			using (StreamReader txtReader = new StreamReader(sr, encoding))
 			{
-				string str = txtReader.ReadToEnd();;
+				string str = txtReader.ReadToEnd();
 				// The text is re-encoded with the same encoding before parsing, so the encoding
 				// passed here is used both for reading and for deserialization.
 				return Deserialize(str, encoding);

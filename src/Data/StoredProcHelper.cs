@@ -46,8 +46,7 @@ namespace Evrano.Common.Data
     public static T Create<T>(SqlCommand command) where T : StoredProcHelper, new()
     {
       command.CommandType = CommandType.StoredProcedure;
-      var result = new T { cmd = command, Pars = command.Parameters };
-      return result;
+      return new T { cmd = command, Pars = command.Parameters };
     }
 
     /// <summary>
@@ -68,8 +67,7 @@ namespace Evrano.Common.Data
 
     public object ExecuteScalar()
     {
-      var result = cmd.ExecuteScalar();
-      return result;
+      return cmd.ExecuteScalar();
     }
 
     public object ExecuteNonQuery()

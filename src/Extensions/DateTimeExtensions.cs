@@ -43,10 +43,9 @@ namespace Evrano.Common.Extensions
 		/// <returns>Different in hours</returns>
 		public static int GetGMTOffset(this DateTime value)
 		{
-			DateTime temp = value;
 			// Only the whole-hour part is returned, so a +5:30 zone gives 5; the result depends on
 			// the value's Kind.
-			return (temp - temp.ToUniversalTime()).Hours;
+			return (value - value.ToUniversalTime()).Hours;
 		}
 
 		/// <summary>
@@ -68,9 +67,7 @@ namespace Evrano.Common.Extensions
 		{
 			// Milliseconds and the Kind of both inputs are dropped; the result has Unspecified
 			// kind.
-			DateTime newDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, time.Hour, time.Minute, time.Second);
-
-			return newDateTime;
+			return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, time.Hour, time.Minute, time.Second);
 		}
 	}
 }

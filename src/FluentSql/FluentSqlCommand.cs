@@ -348,8 +348,7 @@ namespace Evrano.Common.FluentSql
 
         public FluentSqlCommand WithLogger( string loggerName )
         {
-            Log theLogger = Log.For( loggerName );
-            logger = theLogger;
+            logger = Log.For( loggerName );
             return this;
         }
 
